@@ -73,7 +73,9 @@ namespace SigIDpActiveX
             Rectangle destRect = new Rectangle(0, 0, width, height);
             Bitmap destImage = new Bitmap(width, height);
 
-            destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            // Mono's libgdiplus gives a bitmap made in memory a resolution of 0, which SetResolution refuses.
+            if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+                destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
             using (Graphics graphics = Graphics.FromImage(destImage))
             {

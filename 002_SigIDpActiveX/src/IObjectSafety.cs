@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SigIDpActiveX
+{
+    /// <summary>
+    /// The standard COM interface through which a browser asks whether the control is safe for
+    /// scripting and for untrusted data.
+    /// </summary>
+    [ComImport]
+    [Guid("CB5BDC81-93C1-11CF-8F20-00805F2CD064")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IObjectSafety
+    {
+        [PreserveSig]
+        int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions);
+
+        [PreserveSig]
+        int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions);
+    }
+}
