@@ -224,9 +224,9 @@ namespace SigIDpActiveX
                     for (x = 0; x < w; x++)
                     {
                         pOut[y * nWidthOut + x] =
-                            (byte)(0.299f * pIn[y * nWidthIn + x * nPixelSize] +
+                            (byte)(0.299f * pIn[y * nWidthIn + x * nPixelSize + 2] +
                                    0.587f * pIn[y * nWidthIn + x * nPixelSize + 1] +
-                                   0.114f * pIn[y * nWidthIn + x * nPixelSize + 2]);
+                                   0.114f * pIn[y * nWidthIn + x * nPixelSize]);
                     }
                 }
             }
@@ -238,10 +238,10 @@ namespace SigIDpActiveX
                     for (x = 0; x < w; x++)
                     {
                         pOut[y * nWidthOut + x] =
-                            (byte)((pIn[y * nWidthIn + x * nPixelSize] / 255f) *
-                                   (0.299f * pIn[y * nWidthIn + x * nPixelSize + 1] +
-                                    0.587f * pIn[y * nWidthIn + x * nPixelSize + 2] +
-                                    0.114f * pIn[y * nWidthIn + x * nPixelSize + 3]));
+                            (byte)((pIn[y * nWidthIn + x * nPixelSize + 3] / 255f) *
+                                   (0.299f * pIn[y * nWidthIn + x * nPixelSize + 2] +
+                                    0.587f * pIn[y * nWidthIn + x * nPixelSize + 1] +
+                                    0.114f * pIn[y * nWidthIn + x * nPixelSize]));
                     }
                 }
             }
