@@ -22,7 +22,8 @@ namespace Evrinex.SigIDExtLite
             catch (Exception)
             {
                 AxSigIDp.AxSigIDp1 axSigIDp1 = new AxSigIDp.AxSigIDp1();
-                form.Controls.Add(axSigIDp1);
+                // Created on its own, not on the form: the Shown handler closes (and disposes) the form before the control is used.
+                axSigIDp1.CreateControl();
                 form.SetSigIDpObj(axSigIDp1);
                 form.SetUsingSigIDp1FingerPrintCapMethod(true);
             }
