@@ -87,6 +87,7 @@ namespace SigIDpActiveX
              }
             catch (Exception)
             {
+                Close();
            }
         }
 
@@ -211,6 +212,7 @@ namespace SigIDpActiveX
                         case Action.SendBitmap:
                             if (payload != null)
                             {
+                                pbFingerprint.Image?.Dispose();
                                 pbFingerprint.Image = (Bitmap)payload;
                                 pbFingerprint.Refresh();
                             }

@@ -91,7 +91,7 @@ namespace SigIDpActiveX
             }
             catch (Exception)
             {
-
+                Close();
             }
         }
 
@@ -152,6 +152,7 @@ namespace SigIDpActiveX
                         case Action.SendBitmap:
                             if (payload != null)
                             {
+                                pbFingerprint.Image?.Dispose();
                                 pbFingerprint.Image = (Bitmap)payload;
                                 pbFingerprint.Refresh();
 
@@ -169,11 +170,10 @@ namespace SigIDpActiveX
 
                                 // put up for a bit so that prompt can be read
                                 // fingerprint will be sent via a fpstring attribute
-                                System.Windows.Forms.Timer timer1 = new Timer() { Interval = _sender.GetDialogDelay() };
+                                System.Windows.Forms.Timer timer1 = new Timer() { Interval = Math.Max(1, _sender.GetDialogDelay()) };
                                 // A Windows Forms timer ticks on the UI thread, and its first tick
-                                // closes the dialog with OK. GetDialogDelay is in milliseconds and
-                                // must be at least 1. Otherwise setting Interval throws, and the
-                                // empty catch leaves the dialog open.
+                                // closes the dialog with OK. Interval is in milliseconds and must
+                                // be at least 1, so a delay of 0 waits 1 ms.
                                 timer1.Tick += new EventHandler(OnTimerEvent);
                                 timer1.Enabled = true;
                             }
@@ -229,6 +229,7 @@ namespace SigIDpActiveX
 
             /// fill destination bitmap widths and heights
             grDest.FillRectangle(sb, new RectangleF(0, 0, W, H));
+            sb.Dispose();
 
             /// resize the image
             grDest.DrawImage(imgToResize, new Rectangle(0, 0, newW, newH));
@@ -263,7 +264,7 @@ namespace SigIDpActiveX
                     fpstring = Util.ByteArrayToString(fpbytes);
                 }
             }
-
+            destImage.Dispose();
         }
  
 
@@ -272,6 +273,7 @@ namespace SigIDpActiveX
         /// </summary>
         private void OnTimerEvent(object sender, EventArgs e)
         {
+            ((Timer)sender).Dispose();
             DialogResult = DialogResult.OK;
             Close();
         }

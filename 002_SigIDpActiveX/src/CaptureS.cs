@@ -78,6 +78,7 @@ namespace SigIDpActiveX
                }
             catch (Exception)
             {
+                Close();
             }
 
         }
@@ -141,6 +142,7 @@ namespace SigIDpActiveX
                         case Action.SendBitmap:
                             if (payload != null)
                             {
+                                pbFingerprint.Image?.Dispose();
                                 pbFingerprint.Image = (Bitmap)payload;
                                 pbFingerprint.Refresh();
 
@@ -178,10 +180,10 @@ namespace SigIDpActiveX
                                    SendMessage(Action.SendMessage, "fingerprint captured and saved");
 
                                   // put up for a bit so that prompt can be read 
-                                  System.Windows.Forms.Timer timer1 = new Timer(){Interval = _sender.GetDialogDelay()};
+                                  System.Windows.Forms.Timer timer1 = new Timer(){Interval = Math.Max(1, _sender.GetDialogDelay())};
                                   timer1.Tick += new EventHandler(OnTimerEvent);
-                                  // Interval is in milliseconds and must be at least 1. If it is
-                                  // not, setting it throws and the catch below takes over.
+                                  // Interval is in milliseconds and must be at least 1, so a delay
+                                  // of 0 waits 1 ms.
                                   timer1.Enabled = true;
                             }
                             break;
@@ -195,12 +197,12 @@ namespace SigIDpActiveX
             catch (Exception)
             {
                 // Reached when scaling or saving fails, for example with an unwritable TargetFile.
-                // The dialog still closes with OK, after a fixed 2000 ms that ignores
+                // The dialog closes with Cancel, after a fixed 2000 ms that ignores
                 // GetDialogDelay.
                 SendMessage(Action.SendMessage, "fingerprint captured failed");
                 // put up for a bit so that prompt can be read 
                 System.Windows.Forms.Timer timer1 = new Timer();
-                timer1.Tick += new EventHandler(OnTimerEvent);
+                timer1.Tick += (s, a) => { ((Timer)s).Dispose(); DialogResult = DialogResult.Cancel; Close(); };
                 timer1.Interval = 2000;
                 timer1.Enabled = true;
             }
@@ -271,6 +273,7 @@ namespace SigIDpActiveX
 
             /// fill destination bitmap widths and heights
              grDest.FillRectangle(sb, new RectangleF(0, 0, W, H));
+             sb.Dispose();
 
             /// resize the image
             grDest.DrawImage(imgToResize, new Rectangle(0, 0, newW, newH));
@@ -298,18 +301,21 @@ namespace SigIDpActiveX
             if (resizenonBMP)
             {
                 // The file format follows reqformat, and the grayscale step is independent of it.
-                Util.ColorToGrayscale(destImage).Save(TargetFile, fmt);
+                using (Bitmap grayscale = Util.ColorToGrayscale(destImage))
+                    grayscale.Save(TargetFile, fmt);
             }
             else
             {
                 destImage.Save(TargetFile, fmt);
             }
+            destImage.Dispose();
 
         }
 
  
         private void OnTimerEvent(object sender, EventArgs e)
         {
+            ((Timer)sender).Dispose();
             DialogResult = DialogResult.OK;
             Close();
         }

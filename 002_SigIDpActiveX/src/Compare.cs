@@ -54,6 +54,7 @@ namespace SigIDpActiveX
             }
             catch (Exception)
             {
+                Close();
             }
         }
 
@@ -96,6 +97,7 @@ namespace SigIDpActiveX
                                 int Newwidth = System.Convert.ToInt32(imgtmp.Width * _sender.shrinkratio);
                                 int Newheight = System.Convert.ToInt32(imgtmp.Height * _sender.shrinkratio);
                                 Image outbmp = Util.ResizeImage(imgtmp, Newwidth, Newheight);
+                                imgtmp.Dispose();
                                 // Each view starts its own timer, and the first tick closes the
                                 // dialog with OK.
                                 SendMessage(Action.SendBitmap, outbmp);
@@ -157,11 +159,12 @@ namespace SigIDpActiveX
                                 // pbFingerprint here uses the default size mode, so the image is
                                 // drawn at its own size. shrinkratio decides how much of the 256 x
                                 // 323 box it fills.
+                                pbFingerprint.Image?.Dispose();
                                 pbFingerprint.Image = (Bitmap)payload;
                                 pbFingerprint.Refresh();
 
                                 // put up for a bit so that prompt can be read
-                                System.Windows.Forms.Timer timer1 = new Timer() { Interval = _sender.GetDialogDelay() };
+                                System.Windows.Forms.Timer timer1 = new Timer() { Interval = Math.Max(1, _sender.GetDialogDelay()) };
                                 timer1.Tick += new EventHandler(OnTimerEvent);
                                 timer1.Enabled = true;
                               }
@@ -195,6 +198,7 @@ namespace SigIDpActiveX
 
         private void OnTimerEvent(object sender, EventArgs e)
         {
+            ((Timer)sender).Dispose();
             CloseDialog();
         }
    }

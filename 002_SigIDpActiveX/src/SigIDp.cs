@@ -68,22 +68,26 @@ namespace SigIDpActiveX
         private const int INTERFACESAFE_FOR_UNTRUST_CALLER = 0x00000001;
         private const int INTERFACESAFE_FOR_UNTRUST_DATA = 0x00000002;
         private const int S_OK = 0;
+        private const int E_FAIL = unchecked((int)0x80004005);
 
 
 
 
 
+        // Not safe for untrusted callers: the methods delete, write and read files that the caller names.
         [ComVisible(true)]
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
-            pdwSupportedOptions = (INTERFACESAFE_FOR_UNTRUST_CALLER | INTERFACESAFE_FOR_UNTRUST_DATA);
-            pdwEnabledOptions = (INTERFACESAFE_FOR_UNTRUST_CALLER | INTERFACESAFE_FOR_UNTRUST_DATA);
+            pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUST_DATA;
+            pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUST_DATA;
             return S_OK;
         }
 
         [ComVisible(true)]
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwSupportedOptions, int dwEnabledOptions)
         {
+            if ((dwSupportedOptions & dwEnabledOptions & INTERFACESAFE_FOR_UNTRUST_CALLER) != 0)
+                return E_FAIL;
             return S_OK;
         }
 
@@ -411,7 +415,10 @@ namespace SigIDpActiveX
                     try
                     {
                         string stringfp = GetFingerprintString();
-                        File.WriteAllText(sFilePath, stringfp);
+                        if (stringfp == string.Empty)
+                            nRes = 3;
+                        else
+                            File.WriteAllText(sFilePath, stringfp);
 
                     }
                     catch (Exception)
@@ -447,6 +454,8 @@ namespace SigIDpActiveX
                         nRes = 2;
                     }
                 }
+                else
+                    nRes = 2;
 
                 if (nRes == 0)
                 {
@@ -889,8 +898,8 @@ namespace SigIDpActiveX
 
                     try
                     {
-                        Bitmap bmp = Util.HexString2Bmp(fpstring);
-                        bmp.Save(sFilePath, System.Drawing.Imaging.ImageFormat.Bmp);
+                        using (Bitmap bmp = Util.HexString2Bmp(fpstring))
+                            bmp.Save(sFilePath, System.Drawing.Imaging.ImageFormat.Bmp);
 
                     }
                     catch (Exception)
@@ -996,20 +1005,18 @@ namespace SigIDpActiveX
         public int IdentifyUser(string stringfingerprint)
         {
             //we only pass back an index, if >=0, success, -1 failure, -2 unload issue,
-            //-3 parameter error, -4 compare error, -5 nomatch    
+            //-3 parameter error, -4 compare error, -5 nomatch, -6 not a hex string
             int index = 0;
             bInProgress = true;
             if (bConnect)
             {
                 if (_fmd2compare.Count == 0)
                 {
-                    index = -2;
-                    throw new Exception("no user strings setup");
+                    index = -2; // no user strings setup
                 }
                 else if (stringfingerprint.Length == 0)
                 {
-                    index = -3;
-                    throw new Exception("Invalid parameter");
+                    index = -3; // Invalid parameter
                 }
                 else
                 {
@@ -1041,10 +1048,9 @@ namespace SigIDpActiveX
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        index = -6;
-                        throw new Exception("can not convert fingerprint ascii hex string to byte array  " + ex.Message);
+                        index = -6; // can not convert fingerprint ascii hex string to byte array
                     }
                 }
             }
@@ -1152,6 +1158,10 @@ namespace SigIDpActiveX
 
                             break;
                         }
+                        else if (retCode == Constants.ResultCode.DP_SUCCESS)
+                        {
+                            reader.Dispose();
+                        }
                     }
                     readerIndex++;
                 }
@@ -1169,8 +1179,8 @@ namespace SigIDpActiveX
             {
                 nRes = 1;
             }
-
-            _displaydelay = delaymilliseconds;
+            else
+                _displaydelay = delaymilliseconds;
             return nRes;
         }
 

@@ -65,8 +65,11 @@ namespace SigIDpActiveX
         {
             byte[] bi = StringToByteArray(src);
             ImageConverter ic = new ImageConverter();
-            Bitmap bm = new Bitmap((Image)ic.ConvertFrom((object)bi));
-            return bm;
+            using (Image image = (Image)ic.ConvertFrom((object)bi))
+            {
+                Bitmap bm = new Bitmap(image);
+                return bm;
+            }
         }
         public static Bitmap ResizeImage(Image image, int width, int height)
         {
@@ -190,6 +193,7 @@ namespace SigIDpActiveX
 
             if (pfIn == PixelFormat.Format8bppIndexed)
             {
+                bmpout.Dispose();
                 bmpout = (Bitmap)bmp.Clone();
                 bmpout.Palette = palette;
                 return bmpout;

@@ -77,7 +77,7 @@ namespace SigIDpActiveX
             }
             catch
             {
-                
+                this.Close();
             }
 
         }
@@ -109,6 +109,7 @@ namespace SigIDpActiveX
                             int newHeight = Convert.ToInt32(image.Height * _sender.shrinkratio);
 
                             Image image2 = Util.ResizeImage(image, newWidth, newHeight);
+                            image.Dispose();
                             SendMessage(Action.SendBitmap, image2);
 
                         }
@@ -147,6 +148,7 @@ namespace SigIDpActiveX
                     case Action.SendBitmap:
                         if (payload != null)
                         {
+                           this.pbFingerprint.Image?.Dispose();
                            this.pbFingerprint.Image = (Bitmap)payload;
                            this.pbFingerprint.Refresh();
 
@@ -164,7 +166,7 @@ namespace SigIDpActiveX
                                     Refresh();
                                     System.Windows.Forms.Timer dialogCloseTimer = new System.Windows.Forms.Timer()
                                     {
-                                        Interval = _sender.GetDialogDelay(),
+                                        Interval = Math.Max(1, _sender.GetDialogDelay()),
                                         Enabled = true,
                                     };
                                     dialogCloseTimer.Tick += OnTimerEvent;
@@ -185,7 +187,14 @@ namespace SigIDpActiveX
             }
            
             catch
-            { }
+            {
+                // A failed comparison closes the open dialog without a verdict: VerifyResult reports no match.
+                if (DialogResult == DialogResult.None)
+                {
+                    _verifyResult = null;
+                    this.Close();
+                }
+            }
         }
 
         /// <summary>
@@ -208,6 +217,7 @@ namespace SigIDpActiveX
         }
         private void  OnTimerEvent(object sender, EventArgs e)
         {
+            ((Timer)sender).Dispose();
             this.CloseDialog();
         }
 

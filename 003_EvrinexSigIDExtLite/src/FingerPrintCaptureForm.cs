@@ -227,9 +227,9 @@ namespace Evrinex.SigIDExtLite
                                     retries++;
                                 }
 
-                                // Only a return of 1 is treated as failure; 0 and any other value
-                                // returned by the device are reported as success.
-                                if (validate == 1)
+                                // Only a return of 0 (a match) is success; 1 (no match) and any
+                                // error code returned by the device are reported as failure.
+                                if (validate != 0)
                                 {
                                     outMsg.status = false;
                                     outMsg.message += "Fingerprint validation failed.";
@@ -265,12 +265,12 @@ namespace Evrinex.SigIDExtLite
                                 System.IO.MemoryStream msn = new System.IO.MemoryStream();
                                 bImage.Save((Stream)msn, System.Drawing.Imaging.ImageFormat.Png);
                                 string base64CapturedImage = Convert.ToBase64String(msn.ToArray());
-                                // The streams are cleared and disposed by hand rather than by
-                                // using blocks, so an exception in Bitmap decoding or saving
-                                // leaves them undisposed; the Bitmap itself is never disposed
-                                // here.
+                                // The streams and the Bitmap are cleared and disposed by hand
+                                // rather than by using blocks, so an exception in Bitmap decoding
+                                // or saving leaves them undisposed.
                                 mStream.SetLength(0);
                                 msn.SetLength(0);
+                                bImage.Dispose();
                                 mStream.Dispose();
                                 msn.Dispose();
 
@@ -301,6 +301,7 @@ namespace Evrinex.SigIDExtLite
                                 string lowResBase64 = Convert.ToBase64String(msn.ToArray());
                                 mStream.SetLength(0);
                                 msn.SetLength(0);
+                                lowResImage.Dispose();
                                 mStream.Dispose();
                                 msn.Dispose();
 

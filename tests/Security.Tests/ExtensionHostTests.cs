@@ -83,6 +83,10 @@ namespace Security.Tests
             Assert.Equal("Fingerprint validation failed.", (string)answer["message"]);
             Assert.True(watch.ElapsedMilliseconds >= 3000, watch.ElapsedMilliseconds + " ms for three tries");
             Assert.True(oneTry < 3000, oneTry + " ms for one try");
+
+            answer = Run(new { requestType = 2, enrollTemplateData = "not hex" }, Fingers.Flat(200));
+            Assert.False((bool)answer["status"]);
+            Assert.Equal("Fingerprint validation failed.", (string)answer["message"]);
         }
 
         [Fact]

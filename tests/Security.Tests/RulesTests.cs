@@ -63,6 +63,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TheControlIsNotMarkedSafeForUntrustedCallers()
+        {
+            Fingers.Place(null);
+            IObjectSafety safety = new SigIDpActiveX.SigIDp();
+            System.Guid iid = typeof(_SigIDp).GUID;
+            Assert.Equal(0, safety.GetInterfaceSafetyOptions(ref iid, out int supported, out int enabled));
+            Assert.Equal(0, (supported | enabled) & 1);
+            Assert.NotEqual(0, safety.SetInterfaceSafetyOptions(ref iid, 1, 1));
+        }
+
+        [Fact]
         public void AxSigIDp1RefusesCallsWhileNoControlIsAttached()
         {
             var host = new AxSigIDp.AxSigIDp1();

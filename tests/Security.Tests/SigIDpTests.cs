@@ -50,6 +50,11 @@ namespace Security.Tests
             Assert.Equal(Fingers.Hex(70, 64), File.ReadAllText(Out("template.txt")));
             Assert.Equal(2, control.GetFingerprintFile(""));
             Assert.Equal(1, Control(null).GetFingerprintFile(Out("none.txt")));
+
+            // A reader unplugged after connecting: the capture dialog closes without a template.
+            Fingers.Place(null);
+            Assert.Equal(3, control.GetFingerprintFile(Out("template.txt")));
+            Assert.False(File.Exists(Out("template.txt")));
         }
 
         [Fact]
@@ -62,6 +67,7 @@ namespace Security.Tests
             Fingers.Place(Fingers.Rings(60, 40, 12));
             Assert.Equal(1, control.ValidateFingerprintString(template));
             Assert.Equal(2, control.ValidateFingerprintString("not hex"));
+            Assert.Equal(2, control.ValidateFingerprintString(""));
         }
 
         [Fact]
@@ -102,6 +108,7 @@ namespace Security.Tests
             }
             using (Bitmap low = new Bitmap(Out("low.bmp")))
                 Assert.Equal(PixelFormat.Format8bppIndexed, low.PixelFormat);
+            Assert.Equal(3, control.CreateBmp(Path.Combine(Out("missing"), "scan.bmp")));
             Assert.Equal(1, Control(null).CreateBmp(Out("none.bmp")));
         }
 
@@ -179,9 +186,11 @@ namespace Security.Tests
             Fingers.Place(Fingers.Rings(50, 20, 7));
             Assert.Equal(-5, control.IdentifyUser(control.GetVerificationFingerprintString()));
             Assert.Equal(-4, control.IdentifyUser("00ff"));
+            Assert.Equal(-3, control.IdentifyUser(""));
+            Assert.Equal(-6, control.IdentifyUser("not hex"));
 
             Assert.Equal(0, control.CloseidentificationFingerprint());
-            Assert.Throws<Exception>(() => control.IdentifyUser(verification));
+            Assert.Equal(-2, control.IdentifyUser(verification));
         }
 
         [Fact]
@@ -200,6 +209,8 @@ namespace Security.Tests
             var watch = System.Diagnostics.Stopwatch.StartNew();
             control.GetBmpString();
             Assert.True(watch.ElapsedMilliseconds >= 1200);
+            Assert.Equal(0, control.SetDialogDelay(0));
+            Assert.NotEqual("", control.GetBmpString());
             Assert.Equal(1, control.SetDialogDelay(4001));
             Assert.Equal(1, control.SetDialogDelay(-1));
         }
