@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 
 namespace Evrinex.SigIDExtLite
@@ -261,9 +260,9 @@ namespace Evrinex.SigIDExtLite
                                 // the output is always PNG whatever bitmap format the device
                                 // returns.
                                 System.IO.MemoryStream mStream = new System.IO.MemoryStream((byte[])byteArray);
-                                Bitmap bImage = new Bitmap((Stream)mStream);
+                                Bitmap bImage = new Bitmap(mStream);
                                 System.IO.MemoryStream msn = new System.IO.MemoryStream();
-                                bImage.Save((Stream)msn, System.Drawing.Imaging.ImageFormat.Png);
+                                bImage.Save(msn, System.Drawing.Imaging.ImageFormat.Png);
                                 string base64CapturedImage = Convert.ToBase64String(msn.ToArray());
                                 // The streams and the Bitmap are cleared and disposed by hand
                                 // rather than by using blocks, so an exception in Bitmap decoding

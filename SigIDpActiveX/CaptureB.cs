@@ -225,7 +225,7 @@ namespace SigIDpActiveX
             newH = (int)H;
 
              var destImage = new Bitmap(newW, newH);
-            Graphics grDest = Graphics.FromImage((Image)destImage);
+            Graphics grDest = Graphics.FromImage(destImage);
 
             /// fill destination bitmap widths and heights
             grDest.FillRectangle(sb, new RectangleF(0, 0, W, H));

@@ -261,7 +261,7 @@ namespace SigIDpActiveX
             newH = (int)H;
 
            var destImage  = new Bitmap(newW, newH);
-            Graphics grDest = Graphics.FromImage((Image)destImage);
+            Graphics grDest = Graphics.FromImage(destImage);
             if (jpgini)
             {
                 // need the best compression possible - whaatever we're throwing away for GIF or whtever compression is doing

@@ -398,7 +398,6 @@ namespace SigIDpActiveX
         public int GetFingerprintFile(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -497,7 +496,6 @@ namespace SigIDpActiveX
         public int ValidateFingerprintFile(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -507,7 +505,6 @@ namespace SigIDpActiveX
                 else if (!File.Exists(sFilePath))
                 {
                     nRes = 3;
-                    sFP = string.Format("GetFingerprintFile: File {0} not exist. ", sFilePath);
                 }
 
 
@@ -544,7 +541,6 @@ namespace SigIDpActiveX
         public int CreateBmp(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -593,7 +589,6 @@ namespace SigIDpActiveX
         public int CreateJpg(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -643,7 +638,6 @@ namespace SigIDpActiveX
         public int CreateTif(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -693,7 +687,6 @@ namespace SigIDpActiveX
         public int CreateLowResBmp(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -743,7 +736,6 @@ namespace SigIDpActiveX
         public int CreateLowResJpg(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -793,7 +785,6 @@ namespace SigIDpActiveX
         public int CreateLowResTif(string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -880,7 +871,6 @@ namespace SigIDpActiveX
         public int SetBmpString(string fpstring, string sFilePath)
         {
             int nRes = 0;
-            string sFP = string.Empty;
 
             bInProgress = true;
             if (bConnect)
@@ -919,7 +909,6 @@ namespace SigIDpActiveX
         public object GetBmpBufferBytes()
         {
             byte[] fpbytes = null;
-            string sFP = string.Empty;
             object objfp = null;
 
             bInProgress = true;
@@ -944,7 +933,6 @@ namespace SigIDpActiveX
                 {
                     fpbytes = new byte[_captureB.Fpbytes.Length];
                     _captureB.Fpbytes.CopyTo(fpbytes, 0);
-                    sFP = string.Format("GetBmpBufferByte return fpbytes length {0} to caller", fpbytes.Length);
                 }
                 else
                     fpbytes = new byte[0];
@@ -961,7 +949,6 @@ namespace SigIDpActiveX
         public object GetBmpBufferBytesLowRes()
         {           
             byte[] fpbytes = null;
-            string sFP = string.Empty;
             object objfp = null;
 
             bInProgress = true;
@@ -987,7 +974,6 @@ namespace SigIDpActiveX
                 {
                     fpbytes = new byte[_captureB.Fpbytes.Length];
                     _captureB.Fpbytes.CopyTo(fpbytes, 0);
-                    sFP = string.Format("GetBmpBufferBytelw return fpbytes length {0} to caller", fpbytes.Length);
                 }
                 else
                     fpbytes = new byte[0];
@@ -1114,17 +1100,9 @@ namespace SigIDpActiveX
             }
             else
             {
-
-                int readerIndex = 0;
-                string sRes = string.Empty;
-
                 foreach (Reader reader in rc)
                 {
                     //it is important to open reader to pickup the capabilities
-
-                    sRes = string.Format("ConnectQuery: reader.description {0}, serial number {1} ",
-                    reader.Description.Name, reader.Description.SerialNumber);
-
                     Constants.ResultCode retCode = Constants.ResultCode.DP_DEVICE_FAILURE;
                     if (reader.Capabilities == null)
                         retCode = reader.Open(Constants.CapturePriority.DP_PRIORITY_COOPERATIVE);
@@ -1134,10 +1112,6 @@ namespace SigIDpActiveX
                         bool bfound = false;
                         foreach (int res in reader.Capabilities.Resolutions)
                         {
-
-                            sRes = string.Format("ConnectQuery: reader.cap.Resolution {0}, expecting 700, 508 or 500...",
-                              res);
-
                             if ((res == 700) || (res == 508) || (res == 500))
                             {
                                 bfound = true;
@@ -1163,7 +1137,6 @@ namespace SigIDpActiveX
                             reader.Dispose();
                         }
                     }
-                    readerIndex++;
                 }
             }
 
@@ -1224,7 +1197,6 @@ namespace SigIDpActiveX
                 {
                     _fpbytes = new byte[_captureB.Fpbytes.Length];
                     _captureB.Fpbytes.CopyTo(_fpbytes, 0);
-                    string sFP = string.Format("BitmapBufferWrite got length {0} to caller", _fpbytes.Length);
                 }
                 else
                 {
@@ -1269,7 +1241,6 @@ namespace SigIDpActiveX
                 {
                     _fplrbytes = new byte[_captureB.Fpbytes.Length];
                     _captureB.Fpbytes.CopyTo(_fplrbytes, 0);
-                    string sFP = string.Format("BitmapBufferWriteLowRes got length {0} to caller", _fplrbytes.Length);
                 }
                 else
                 {

@@ -65,7 +65,7 @@ namespace SigIDpActiveX
         {
             byte[] bi = StringToByteArray(src);
             ImageConverter ic = new ImageConverter();
-            using (Image image = (Image)ic.ConvertFrom((object)bi))
+            using (Image image = (Image)ic.ConvertFrom(bi))
             {
                 Bitmap bm = new Bitmap(image);
                 return bm;

@@ -19,7 +19,7 @@ namespace SigIDpActiveX
         public Fmd FirstFinger { get { return firstFinger; } set { firstFinger = value; } }
 
         private const int PROBABILITY_ONE = 0x7fffffff;
-        private const int GOODONE = 21474;
+        private const int GOODONE = PROBABILITY_ONE / 100000;
 
 
         private Fmd secondFinger;
@@ -138,7 +138,6 @@ namespace SigIDpActiveX
                 switch (action)
                 {
                     case Action.SendMessage:
-                        string temp = ((string)payload);
                         break;
 
                     case Action.CloseForm:
