@@ -59,7 +59,7 @@ namespace Evrinex.SigIDExtLite
                         // The form is hidden and closed before capture so only the device's own
                         // capture window is shown; the rest of the handler still runs after Close.
                         this.fingerPrintCaptureForm.Hide();
-                        string garData = "";
+                        string templateString = "";
                         object byteArray = null;
                         object lowResByteBufferArray = null;
                         this.fingerPrintCaptureForm.Close();
@@ -159,8 +159,8 @@ namespace Evrinex.SigIDExtLite
                         {
                             // Registration relies on the returned template string; an empty string
                             // is the only failure signal checked here.
-                            garData = (string)sigIDpObj.GetFingerprintString();
-                            if (garData.Equals(string.Empty))
+                            templateString = (string)sigIDpObj.GetFingerprintString();
+                            if (templateString.Equals(string.Empty))
                             {
                                 outMsg.status = false;
                                 
@@ -172,7 +172,7 @@ namespace Evrinex.SigIDExtLite
                             else
                             {
                                 outMsg.status = true;
-                                outMsg.outputString = garData;
+                                outMsg.outputString = templateString;
                                 outMsg.message += "Fingerprint registration successful.";
                             }
                         }

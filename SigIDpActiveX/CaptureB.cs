@@ -202,11 +202,11 @@ namespace SigIDpActiveX
             // The size is fixed at 125 x 125 whatever the source shape.
             float W = BMPWIDTH;
             float H = BMPHEIGHT;
-            bool resizenonBMP = false;
+            bool toGrayscale = false;
 
             if (_imagetype == Util.ImageType.LowResBmp )
             {
-                resizenonBMP = true;
+                toGrayscale = true;
             }
 
             /// bmp output and down size bitmap - based on the original bitmap
@@ -239,7 +239,7 @@ namespace SigIDpActiveX
 
 
             // Only LowResBmp is turned to grayscale. Both branches store BMP-encoded bytes.
-            if (resizenonBMP)
+            if (toGrayscale)
             {
                 using (Bitmap grayscale = Util.ColorToGrayscale(destImage))
                 {

@@ -31,13 +31,13 @@ namespace SigIDpActiveX
         /// <summary>
         /// Output size for the LowRes types.
         /// </summary>
-        int BMPWIDTH = 125;
-        int BMPHEIGHT = 125;
+        int LOWRESWIDTH = 125;
+        int LOWRESHEIGHT = 125;
         /// <summary>
         /// Output size for BMP, JPG and TIF.
         /// </summary>
-        int NONBMPWIDTH = 500;
-        int NONBMPHEIGHT = 550; // equals input device
+        int FULLSIZEWIDTH = 500;
+        int FULLSIZEHEIGHT = 550; // equals input device
 
         public string TargetFile
         {
@@ -225,24 +225,24 @@ namespace SigIDpActiveX
         private void ScaleBmp(Image newbmp, Util.ImageType reqformat)
         {
             // The LowRes size is the default.
-            float W = BMPWIDTH;
-            float H = BMPHEIGHT;
+            float W = LOWRESWIDTH;
+            float H = LOWRESHEIGHT;
             // Set only for the full-size types, which are drawn with high-quality interpolation.
-            bool jpgini = false;
-            bool resizenonBMP = false;
+            bool fullSize = false;
+            bool toGrayscale = false;
 
             // BMP, JPG and TIF are written at 500 x 550.
             if (reqformat == Util.ImageType.JPG || reqformat == Util.ImageType.TIF || reqformat == Util.ImageType.BMP)
             {
-                W = NONBMPWIDTH;
-                H = NONBMPHEIGHT;
-                jpgini = true;
+                W = FULLSIZEWIDTH;
+                H = FULLSIZEHEIGHT;
+                fullSize = true;
             }
 
             // Only LowResBmp is made grayscale. LowResJpg and LowResTif stay in colour.
             if (reqformat == Util.ImageType.LowResBmp)
             {
-                resizenonBMP = true;
+                toGrayscale = true;
             }
 
             /// bmp output and down size bitmap - based on the original bitmap
@@ -262,7 +262,7 @@ namespace SigIDpActiveX
 
            var destImage  = new Bitmap(newW, newH);
             Graphics grDest = Graphics.FromImage(destImage);
-            if (jpgini)
+            if (fullSize)
             {
                 // need the best compression possible - whaatever we're throwing away for GIF or whtever compression is doing
                 grDest.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
@@ -298,7 +298,7 @@ namespace SigIDpActiveX
                 fmt = System.Drawing.Imaging.ImageFormat.Tiff;
             }
 
-            if (resizenonBMP)
+            if (toGrayscale)
             {
                 // The file format follows reqformat, and the grayscale step is independent of it.
                 using (Bitmap grayscale = Util.ColorToGrayscale(destImage))
